@@ -70,7 +70,7 @@ namespace Brimerel.Prometheus.IoWrapper
         public static string NwWriterName { get { return @"BrimerelFisher.CommonCore.RawFileWriter"; } }
         public static string NwReaderName { get { return @"BrimerelFisher.CommonCore.RawFileReader"; } }
 
-        public static Type GetAssemblyType(Assembly asm, string className)
+        public static Type GetAssemblyType(this Assembly asm, string className)
         {
             return asm.GetType(className);
         }

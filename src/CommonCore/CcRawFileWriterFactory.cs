@@ -24,6 +24,10 @@ namespace Brimerel.Prometheus.IoWrapper.CommonCore
         /// </summary>
         private static MethodInfo m_createRawFileWriter;
 
+        /// <summary>
+        /// The declared return type of CreateRawFileWriter, the vendor's writer interface
+        /// </summary>
+        internal static Type Type_IRawFileWriter { get; set; }
 
         /// <summary>
         /// A method to load the types from the api assemblies
@@ -51,6 +55,8 @@ namespace Brimerel.Prometheus.IoWrapper.CommonCore
                 throw new ReflectionTypeLoadException(new Type[] {},
                     new Exception[] { }, "Error loading all properties of RawFileWriterFactory from " + writer.GetName());
             }
+
+            Type_IRawFileWriter = m_createRawFileWriter.ReturnType;
         }
 
         /// <summary>

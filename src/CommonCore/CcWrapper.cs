@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Brimerel.Prometheus.IoWrapper.Exactive;
 
 namespace Brimerel.Prometheus.IoWrapper.CommonCore
 {

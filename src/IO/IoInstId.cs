@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Brimerel.Prometheus.IoWrapper.Common;
 
 namespace Brimerel.Prometheus.IoWrapper.IO
 {

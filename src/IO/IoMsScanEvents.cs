@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Brimerel.Prometheus.IoWrapper.Common;
 
 namespace Brimerel.Prometheus.IoWrapper.IO
 {

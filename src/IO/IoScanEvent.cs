@@ -2,8 +2,6 @@ namespace Brimerel.Prometheus.IoWrapper.IO {
 	using System;
 	using System.Collections.Generic;
 	using System.Reflection;
-	using IwDeviceDriver;
-	using IwScan;
 
 	/// <summary>
 	/// Wraps one instance of the vendor ScanEvent type, which is reached only through reflection.

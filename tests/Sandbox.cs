@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.Win32;
+using Xunit;
+
+// Tests change the process environment (MONO_REGISTRY_PATH), so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Brimerel.Prometheus.IoWrapper.Tests
+{
+    /// <summary>
+    /// A fresh AppDomain over a temporary folder, so that each test reads WrapperBase.Singleton
+    /// for the first time, with only the stand-ins it placed and its own registry (Mono keeps the
+    /// registry in files under MONO_REGISTRY_PATH).
+    /// </summary>
+    internal sealed class Sandbox : IDisposable
+    {
+        public const string CommonCore = "BrimerelFisher.CommonCore.";
+        public const string Foundation = "BrimerelFisher.Foundation.";
+        public const string SettingsKey = @"SOFTWARE\Wow6432Node\Brimerel Exactive";
+
+        /// <summary>
+        /// The build's output folder (xunit runs a shadow copy of the tests elsewhere).
+        /// </summary>
+        public static readonly string TestBin = Path.GetDirectoryName(new Uri(typeof(Sandbox).Assembly.CodeBase).LocalPath);
+
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "iowrapper-" + Guid.NewGuid().ToString("N"));
+
+        private readonly Dictionary<string, object> m_data = new Dictionary<string, object>();
+        private readonly List<string[]> m_registry = new List<string[]>();
+
+        /// <summary>
+        /// The program's folder: the library and the tests, without stand-ins.
+        /// </summary>
+        public string App { get { return Path.Combine(Root, "app"); } }
+
+        public Sandbox()
+        {
+            Directory.CreateDirectory(App);
+            foreach (string dll in Directory.GetFiles(TestBin, "*.dll"))
+            {
+                File.Copy(dll, Path.Combine(App, Path.GetFileName(dll)));
+            }
+        }
+
+        /// <summary>
+        /// Copies the built stand-ins whose names start with prefix into folder (under Root).
+        /// </summary>
+        public string Place(string folder, string prefix)
+        {
+            string target = Path.Combine(Root, folder);
+            Directory.CreateDirectory(target);
+            foreach (string dll in Directory.GetFiles(Path.Combine(TestBin, "standins"), prefix + "*.dll"))
+            {
+                File.Copy(dll, Path.Combine(target, Path.GetFileName(dll)), true);
+            }
+            return target;
+        }
+
+        public void Set(string name, object value)
+        {
+            m_data[name] = value;
+        }
+
+        /// <summary>
+        /// A value under HKEY_LOCAL_MACHINE, written in the sandbox before the body runs.
+        /// </summary>
+        public void SetRegistry(string key, string name, string value)
+        {
+            m_registry.Add(new[] { key, name, value });
+        }
+
+        /// <summary>
+        /// Inside the body: a value given with Set, or the sandbox's root folder under "root".
+        /// </summary>
+        public static T Get<T>(string name)
+        {
+            return (T)AppDomain.CurrentDomain.GetData(name);
+        }
+
+        /// <summary>
+        /// Runs body in a new AppDomain based in App. The body must capture nothing: it gets its
+        /// input through Get and returns something serializable.
+        /// </summary>
+        public object Run(Func<object> body)
+        {
+            string registryPath = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            AppDomain domain = AppDomain.CreateDomain("sandbox", null, new AppDomainSetup { ApplicationBase = App });
+            try
+            {
+                foreach (var pair in m_data)
+                {
+                    domain.SetData(pair.Key, pair.Value);
+                }
+                domain.SetData("root", Root);
+                domain.SetData("sandbox.registry", m_registry.ToArray());
+                domain.SetData("sandbox.body", body);
+                domain.DoCallBack(Invoke);
+                return domain.GetData("sandbox.result");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
+            }
+        }
+
+        private static void Invoke()
+        {
+            foreach (string[] value in Get<string[][]>("sandbox.registry"))
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(value[0]))
+                {
+                    key.SetValue(value[1], value[2]);
+                }
+            }
+            AppDomain.CurrentDomain.SetData("sandbox.result", Get<Func<object>>("sandbox.body")());
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
