@@ -70,7 +70,7 @@ namespace Brimerel.Prometheus.IoWrapper
             int Finalize ();
 
             [PreserveSig]
-            int GetDisplayName (StringBuilder displayName,
+            int GetDisplayName ([MarshalAs (UnmanagedType.LPWStr)] StringBuilder displayName,
  ref uint displayNameSize, [MarshalAs (UnmanagedType.U4)] AsmDisplayFlags displayFlags);
 
             /// <summary>

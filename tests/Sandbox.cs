@@ -42,6 +42,11 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
             {
                 File.Copy(dll, Path.Combine(App, Path.GetFileName(dll)));
             }
+            // The native stand-ins for kernel32 and Fusion.dll go beside the library.
+            foreach (string so in Directory.GetFiles(TestBin, "*.so"))
+            {
+                File.Copy(so, Path.Combine(App, Path.GetFileName(so)));
+            }
         }
 
         /// <summary>
