@@ -26,7 +26,17 @@ namespace Brimerel.Prometheus.IoWrapper.Example
             Console.WriteLine("Backend: " + io.GetSystemDescription());
             WriteRawFile(io, args[0]);
             if (args.Length > 1)
-                ListSequence(io, args[1]);
+            {
+                try
+                {
+                    ListSequence(io, args[1]);
+                }
+                catch (IOException e)
+                {
+                    Console.Error.WriteLine(e.Message);
+                    return 1;
+                }
+            }
             return 0;
         }
 

@@ -94,6 +94,8 @@ namespace BrimerelFisher.CommonCore.RawFileWriter
             lock (this)
             {
                 int n = 1;
+                for (int at = 0; m_earlier != null && (at = m_earlier.IndexOf("\n[" + kind + " ", at) + 1) > 0; )
+                    n++;
                 foreach (var device in m_devices)
                     if (device.Key.StartsWith(kind + " "))
                         n++;

@@ -128,6 +128,7 @@ namespace BrimerelFisher.CommonCore.RawFileWriter
     {
         protected readonly RawFile File;
         protected readonly List<string> Records;
+        private bool m_disposed;
 
         protected DeviceWriter(RawFile file, string kind)
         {
@@ -136,9 +137,12 @@ namespace BrimerelFisher.CommonCore.RawFileWriter
             file.Save();
         }
 
+        /// <summary>
+        /// Records one line in the device's section; false once the writer is disposed.
+        /// </summary>
         protected bool Add(string name, string values)
         {
-            return File.Add(Records, name + ": " + values);
+            return !m_disposed && File.Add(Records, name + ": " + values);
         }
 
         public bool WriteInstrumentInfo(IInstrumentDataAccess instrumentData)
@@ -163,7 +167,7 @@ namespace BrimerelFisher.CommonCore.RawFileWriter
 
         public void Dispose()
         {
-            File.Save();
+            m_disposed = true;
         }
     }
 
