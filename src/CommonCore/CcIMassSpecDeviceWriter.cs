@@ -212,7 +212,7 @@ namespace Brimerel.Prometheus.IoWrapper.CommonCore
 		{
 			bool retval = (bool) m_methodWriteErrorLog.Invoke (m_iMassSpecDeviceWriter, new object[] { retentionTime, message });
 			if (DebugMsg.Collecting)
-				DebugMsg.Msg (string.Format ("CcIMassSpecDeviceWriter.WriteStatusLog({0}, {1}) -> {2}", retentionTime, message, retval));
+				DebugMsg.Msg (string.Format ("CcIMassSpecDeviceWriter.WriteErrorLog({0}, {1}) -> {2}", retentionTime, message, retval));
 			return retval;
 		}
 
