@@ -248,8 +248,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
 
         public bool StoreInstrumentMethod(string instrumentMethodPath, string[] storageNames, string[] descriptions)
         {
-            // equivalent
-            return StoreMethod(instrumentMethodPath, storageNames, descriptions);
+            // StoreMethod takes the descriptions before the storage names.
+            return StoreMethod(instrumentMethodPath, descriptions, storageNames);
         }
         /// <param name="partialSave">
         /// Saves all data from RAM to the hard disk,

@@ -176,9 +176,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
 		/// <exception cref="Exception">In case of any problem when doing marshalling from and to unmanaged code.</exception>
 		internal bool AttachToRawFile(string fileName, IoInstrumentType instrument)
 		{
-			// The enum is boxed as IoInstrumentType; the external method receives it through
-			// reflection's argument conversion.
-			object[] passingParams = new object[] {fileName, instrument};
+			// The enum is passed as int, which reflection converts to the external InstrumentType.
+			object[] passingParams = new object[] {fileName, (int)instrument};
 
 			// A null wrapped object, as after Dispose, makes Invoke throw instead of returning
 			// false.
