@@ -221,7 +221,7 @@ namespace BrimerelFisher.Foundation.IO
             if (e is PathTooLongException) return 206;
             if (e is ArgumentException || e is NotSupportedException) return 123;
             if ((e.HResult & 0xFFFF0000) == 0x80070000) return e.HResult & 0xFFFF;
-            return 80; // the file exists (CreateUnique) or another I/O failure
+            return e is IOException ? 80 : 13; // the file exists (CreateUnique); not a RAW file's text
         }
 
         [DllImport("kernel32", EntryPoint = "SetLastError", SetLastError = true)]
