@@ -75,14 +75,14 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
             AssertInOrder(result[8], "File.CreatorId=tester\n", "File.CreatorLogon=abcdefghijklmnopqrstuvwx\n", "File.Saved=final\n",
                 "Sample.SampleType=QC\n", "Sample.SampleName=Blank 1\n", "Sample.SampleId=S-001\n", "Sample.RowNumber=3\n",
                 "Method.File=", "method.meth\n", "Method.StorageNames=Pump|Oven\n", "Method.Descriptions=LC pump|Column oven\n",
-                "Method.Content=" + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("flow=0.3")) + "\n");
+                "Method.Line=flow=0.3\n", "Method.Line=oven=40\n");
         }
 
         private static object WriteRawFile()
         {
             string root = Sandbox.Get<string>("root");
             string method = Path.Combine(root, "method.meth");
-            File.WriteAllText(method, "flow=0.3");
+            File.WriteAllText(method, "flow=0.3\noven=40\n");
             WrapperBase io = WrapperBase.Singleton;
             IwIRawFileWriter raw = io.CreateRawFileWriter(Path.Combine(root, "out.raw"));
             IwFileHeader header = io.CreateFileHeader();
@@ -111,12 +111,13 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
             string[] result = RunWithFoundation(() => WriteMassSpecData());
             Assert.Equal(Enumerable.Repeat("True", 9), result.Take(9));
             AssertInOrder(result[9], "MS.Controller=-1\n", "MS.InAcquisition=True\n", "MS.InstName=Orbit\n", "MS.InstModel=X1\n",
-                "MS.Segments=1\n", "MS.Event=0|0|FTMS + p Full ms\n", "MS.ExpectedRunTime=12.5\n", "MS.MassResolution=0.5\n",
-                "MS.RunHeader=4||\n", "MS.RunHeader=4|first|\n", "MS.TuneHeader=Spray:FLOAT:0|Mode:CHAR_STRING:4\n",
+                "MS.Segments=1\n", "MS.Event=Segment:0|Event:0|Filter:FTMS + p Full ms\n", "MS.ExpectedRunTime=12.5\n", "MS.MassResolution=0.5\n",
+                "MS.RunHeader=FilterMassPrecision:4|Comment1:|Comment2:\n", "MS.RunHeader=FilterMassPrecision:4|Comment1:first|Comment2:\n", "MS.TuneHeader=Spray:FLOAT:0|Mode:CHAR_STRING:4\n",
                 "MS.TrailerHeader=Charge:LONG:0\n", "MS.StatusLogHeader=Vacuum:DOUBLE:2|Ok:YESNO:0\n",
-                "MS.ScanIndex=7|0.25|100|1000|5000|524.25|800|1|20|2|-1\n", "MS.ScanEvent=FTMS + p Full ms\n",
-                "MS.Data=20|4|01020304\n", "MS.Data=21|2|FF00\n", "MS.Tune=3.5|ESI\n", "MS.Trailer=2\n",
-                "MS.StatusLog=1.5|1E-05|Yes\n", "MS.Error=2|arc\n", "MS.Closed=True\n");
+                "MS.ScanIndex=ScanNumber:7|StartTime:0.25|LowMass:100|HighMass:1000|TIC:5000|BasePeakMass:524.25|BasePeakIntensity:800|"
+                + "NumberPackets:1|PacketType:20|CycleNumber:2|ScanTypeIndex:-1\n", "MS.ScanEvent=FTMS + p Full ms\n",
+                "MS.Data=PacketType:20|Size:4|Bytes:01020304\n", "MS.Data=PacketType:21|Size:2|Bytes:FF00\n", "MS.Tune=Spray:3.5|Mode:ESI\n",
+                "MS.Trailer=Charge:2\n", "MS.StatusLog=RetentionTime:1.5|Vacuum:1E-05|Ok:Yes\n", "MS.Error=RetentionTime:2|Message:arc\n", "MS.Closed=True\n");
         }
 
         private static object WriteMassSpecData()
@@ -180,7 +181,7 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
             string[] result = RunWithFoundation(() => WriteAnalogData());
             Assert.Equal(Enumerable.Repeat("True", 5), result.Take(5));
             AssertInOrder(result[5], "Analog.Instrument=MassSpecAnalog\n", "Analog.InstName=UV 2\n", "Analog.AbsorbanceUnits=MilliAbsorbanceUnits\n",
-                "Analog.ChannelLabels=A|B\n", "Analog.ExpectedRunTime=10\n", "Analog.ScanIndex=0.5|3.25|2|13\n", "Analog.Data=1|2.25\n",
+                "Analog.ChannelLabels=A|B\n", "Analog.ExpectedRunTime=10\n", "Analog.ScanIndex=StartTime:0.5|TIC:3.25|NumberOfChannels:2|PacketType:13\n", "Analog.Data=1|2.25\n",
                 "Analog.Closed=True\n");
         }
 

@@ -50,8 +50,8 @@ namespace BrimerelFisher.Foundation.IO
                 if (flag == OpenFlag.Create || flag == OpenFlag.CreateUnique)
                 {
                     string dir = Path.GetDirectoryName(path), name = Path.GetFileNameWithoutExtension(path), ext = Path.GetExtension(path);
-                    for (int n = 2; flag == OpenFlag.CreateUnique && File.Exists(path); n++)
-                        path = Path.Combine(dir, name + "_" + n + ext);
+                    for (int n = 1; flag == OpenFlag.CreateUnique && File.Exists(path); n++)
+                        path = Path.Combine(dir, name + "(" + n + ")" + ext);
                     using (var file = new FileStream(path, flag == OpenFlag.Create ? FileMode.Create : FileMode.CreateNew, FileAccess.Write))
                     using (var writer = new StreamWriter(file))
                         writer.WriteLine(Title);
@@ -111,18 +111,17 @@ namespace BrimerelFisher.Foundation.IO
         }
 
         /// <summary>
-        /// Copies the method file into the RAW file (its bytes in base64) and deletes the method
-        /// file.
+        /// Copies the method file into the RAW file (a Method.Line for each of its lines) and
+        /// deletes the method file.
         /// </summary>
         public bool StoreMethod(string methodFile, string[] descriptions, string[] storageNames)
         {
             if (!Writable || !File.Exists(methodFile))
                 return false;
-            Text.Append(FileName, "Method",
-                "File", methodFile,
-                "StorageNames", string.Join("|", storageNames ?? new string[0]),
-                "Descriptions", string.Join("|", descriptions ?? new string[0]),
-                "Content", Convert.ToBase64String(File.ReadAllBytes(methodFile)));
+            var lines = new List<object> { "File", methodFile, "StorageNames", storageNames, "Descriptions", descriptions };
+            foreach (string line in File.ReadAllLines(methodFile))
+                lines.AddRange(new object[] { "Line", line });
+            Text.Append(FileName, "Method", lines.ToArray());
             File.Delete(methodFile);
             return true;
         }
@@ -201,8 +200,21 @@ namespace BrimerelFisher.Foundation.IO
             File.AppendAllLines(fileName, lines);
         }
 
+        /// <summary>
+        /// name1:value1|name2:value2 ...
+        /// </summary>
+        internal static string Record(params object[] namesAndValues)
+        {
+            var parts = new List<string>();
+            for (int i = 0; i + 1 < namesAndValues.Length; i += 2)
+                parts.Add(namesAndValues[i] + ":" + Format(namesAndValues[i + 1]));
+            return string.Join("|", parts);
+        }
+
         internal static string Format(object value)
         {
+            if (value == null)
+                return "";
             if (value is double)
                 return ((double)value).ToString("R", CultureInfo.InvariantCulture);
             if (value is float)

@@ -134,9 +134,9 @@ namespace BrimerelFisher.Foundation.IO
         }
 
         /// <summary>
-        /// Copies one record from record and gives its values in field order.
+        /// Copies one record from record and gives its fields in order, label:value|...
         /// </summary>
-        internal string[] Read(IntPtr record)
+        internal string Read(IntPtr record)
         {
             var bytes = new byte[Enumerable.Range(0, m_labels.Length).Sum(i => Size(i))];
             Marshal.Copy(record, bytes, 0, bytes.Length);
@@ -161,7 +161,7 @@ namespace BrimerelFisher.Foundation.IO
                     default: values[i] = Encoding.Unicode.GetString(bytes, at, Size(i)).Split('\0')[0]; break;
                 }
             }
-            return values;
+            return string.Join("|", values.Select((value, i) => m_labels[i] + ":" + value));
         }
 
         public void Dispose()
@@ -275,7 +275,7 @@ namespace BrimerelFisher.Foundation.IO
                 return false;
             var lines = new List<object> { "Segments", scanEvents.Segments };
             foreach (var pair in scanEvents.Events)
-                lines.AddRange(new object[] { "Event", (pair.Key >> 16) + "|" + (pair.Key & 0xFFFF) + "|" + Filter(pair.Value) });
+                lines.AddRange(new object[] { "Event", Text.Record("Segment", pair.Key >> 16, "Event", pair.Key & 0xFFFF, "Filter", Filter(pair.Value)) });
             return Append(lines.ToArray());
         }
 
@@ -302,7 +302,8 @@ namespace BrimerelFisher.Foundation.IO
 
         public bool ReturnRunHeaderObject(RunHeader runHeader)
         {
-            return runHeader != null && Append("RunHeader", runHeader.FilterMassPrecision + "|" + runHeader.Comment1 + "|" + runHeader.Comment2);
+            return runHeader != null && Append("RunHeader", Text.Record("FilterMassPrecision", runHeader.FilterMassPrecision,
+                "Comment1", runHeader.Comment1, "Comment2", runHeader.Comment2));
         }
 
         private bool WriteHeader(string kind, GenericDataHeader header)
@@ -334,7 +335,7 @@ namespace BrimerelFisher.Foundation.IO
             GenericDataHeader header;
             if (!m_headers.TryGetValue(kind, out header) || header == null || record == IntPtr.Zero)
                 return false;
-            return Append(kind, prefix + string.Join("|", header.Read(record)));
+            return Append(kind, prefix + header.Read(record));
         }
 
         public bool WriteTuneData(IntPtr record)
@@ -349,7 +350,7 @@ namespace BrimerelFisher.Foundation.IO
 
         public bool WriteStatusLog(float retentionTime, IntPtr record)
         {
-            return WriteRecord("StatusLog", Text.Format(retentionTime) + "|", record);
+            return WriteRecord("StatusLog", Text.Record("RetentionTime", retentionTime) + "|", record);
         }
 
         /// <summary>
@@ -361,23 +362,22 @@ namespace BrimerelFisher.Foundation.IO
                 return false;
             var bytes = new byte[size];
             Marshal.Copy(data, bytes, 0, size);
-            return Append("Data", packetType + "|" + size + "|" + BitConverter.ToString(bytes).Replace("-", ""));
+            return Append("Data", Text.Record("PacketType", packetType, "Size", size, "Bytes", BitConverter.ToString(bytes).Replace("-", "")));
         }
 
         public bool WriteInstScanIndex(ScanIndex index, ScanEvent scanEvent)
         {
             if (index == null)
                 return false;
-            return Append("ScanIndex", new object[]
-            {
-                index.ScanNumber, index.StartTime, index.LowMass, index.HighMass, index.TIC, index.BasePeakMass,
-                index.BasePeakIntensity, index.NumberPackets, index.PacketType, index.CycleNumber, index.ScanTypeIndex
-            }, "ScanEvent", scanEvent == null ? "" : Filter(scanEvent));
+            return Append("ScanIndex", Text.Record("ScanNumber", index.ScanNumber, "StartTime", index.StartTime, "LowMass", index.LowMass,
+                "HighMass", index.HighMass, "TIC", index.TIC, "BasePeakMass", index.BasePeakMass, "BasePeakIntensity", index.BasePeakIntensity,
+                "NumberPackets", index.NumberPackets, "PacketType", index.PacketType, "CycleNumber", index.CycleNumber,
+                "ScanTypeIndex", index.ScanTypeIndex), "ScanEvent", scanEvent == null ? "" : Filter(scanEvent));
         }
 
         public bool WriteErrorLog(ErrorLogItemData item)
         {
-            return item != null && Append("Error", Text.Format(item.Time) + "|" + item.Message);
+            return item != null && Append("Error", Text.Record("RetentionTime", item.Time, "Message", item.Message));
         }
 
         public void Close()
@@ -451,8 +451,8 @@ namespace BrimerelFisher.Foundation.IO
         {
             if (data == null || index == null)
                 return false;
-            return Append("ScanIndex", new object[] { index.StartTime, index.TIC, index.NumberOfChannels, index.PacketType },
-                "Data", data.Data);
+            return Append("ScanIndex", Text.Record("StartTime", index.StartTime, "TIC", index.TIC, "NumberOfChannels", index.NumberOfChannels,
+                "PacketType", index.PacketType), "Data", data.Data);
         }
 
         public void Close()
