@@ -220,7 +220,7 @@ namespace BrimerelFisher.Foundation.IO
     /// </summary>
     public class MsScanEvents
     {
-        internal readonly SortedDictionary<int, ScanEvent> Events = new SortedDictionary<int, ScanEvent>();
+        internal readonly Dictionary<int, ScanEvent> Events = new Dictionary<int, ScanEvent>();
 
         public int Segments { get; set; }
 
@@ -274,7 +274,7 @@ namespace BrimerelFisher.Foundation.IO
             if (scanEvents == null)
                 return false;
             var lines = new List<object> { "Segments", scanEvents.Segments };
-            foreach (var pair in scanEvents.Events)
+            foreach (var pair in scanEvents.Events.OrderBy(pair => pair.Key))
                 lines.AddRange(new object[] { "Event", Text.Record("Segment", pair.Key >> 16, "Event", pair.Key & 0xFFFF, "Filter", Filter(pair.Value)) });
             return Append(lines.ToArray());
         }
