@@ -111,11 +111,11 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
             string[] result = RunWithFoundation(() => WriteMassSpecData());
             Assert.Equal(Enumerable.Repeat("True", 9), result.Take(9));
             AssertInOrder(result[9], "MS.Controller=-1\n", "MS.InAcquisition=True\n", "MS.InstName=Orbit\n", "MS.InstModel=X1\n",
-                "MS.Segments=1\n", "MS.Event=Segment:0|Event:0|Filter:FTMS + p Full ms\n", "MS.ExpectedRunTime=12.5\n", "MS.MassResolution=0.5\n",
+                "MS.Segments=1\n", "MS.Event=Segment:0|Event:0|Filter:FTMS + p EI Full ms\n", "MS.ExpectedRunTime=12.5\n", "MS.MassResolution=0.5\n",
                 "MS.RunHeader=FilterMassPrecision:4|Comment1:|Comment2:\n", "MS.RunHeader=FilterMassPrecision:4|Comment1:first|Comment2:\n", "MS.TuneHeader=Spray:FLOAT:0|Mode:CHAR_STRING:4\n",
                 "MS.TrailerHeader=Charge:LONG:0\n", "MS.StatusLogHeader=Vacuum:DOUBLE:2|Ok:YESNO:0\n",
                 "MS.ScanIndex=ScanNumber:7|StartTime:0.25|LowMass:100|HighMass:1000|TIC:5000|BasePeakMass:524.25|BasePeakIntensity:800|"
-                + "NumberPackets:1|PacketType:20|CycleNumber:2|ScanTypeIndex:-1\n", "MS.ScanEvent=FTMS + p Full ms\n",
+                + "NumberPackets:1|PacketType:20|CycleNumber:2|ScanTypeIndex:-1\n", "MS.ScanEvent=FTMS + p EI Full ms\n",
                 "MS.Data=PacketType:20|Size:4|Bytes:01020304\n", "MS.Data=PacketType:21|Size:2|Bytes:FF00\n", "MS.Tune=Spray:3.5|Mode:ESI\n",
                 "MS.Trailer=Charge:2\n", "MS.StatusLog=RetentionTime:1.5|Vacuum:1E-05|Ok:Yes\n", "MS.Error=RetentionTime:2|Message:arc\n", "MS.Closed=True\n");
         }

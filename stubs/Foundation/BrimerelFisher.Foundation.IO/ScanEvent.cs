@@ -30,7 +30,8 @@ namespace BrimerelFisher.Foundation.IO
     /// The settings of a scan event. On/off settings keep their own numbers: most are On 0, Off 1,
     /// Any 2; ElectronCaptureDissociation and MultiplePhotonDissociation are On 0, Any 1, Off 2;
     /// Dependent, SfMultiplex, MultiStateActivation, SfParam_*, SupplementalActivation and Wideband
-    /// are Off 0, On 1, Any 2. A new event has every setting Any (or no value).
+    /// are Off 0, On 1, Any 2. A new event has every setting Any (or no value), but IonizationMode
+    /// 0 (electron ionization) and AccurateMass Off, as a new CommonCore stand-in event has.
     /// </summary>
     public class ScanEvent
     {
@@ -56,7 +57,6 @@ namespace BrimerelFisher.Foundation.IO
             SfParam_K = SfParam_R = SfParam_V = PhotoIonization = Polarity = PulsedQDissociation = ScanData = 2;
             SectorScan = SourceFragmentation = SupplementalActivation = TurboScan = Ultra = Wideband = 2;
             ElectronCaptureDissociation = MultiplePhotonDissociation = Detector = 1;
-            IonizationMode = -1;
             MassAnalyzer = 6;
             ScanMode = 5;
             ScanTypeIndex = -1;
