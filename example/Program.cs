@@ -115,8 +115,16 @@ namespace Brimerel.Prometheus.IoWrapper.Example
                     instrument.Units = DataUnits.MilliAbsorbanceUnits;
                     analog.WriteInstrumentInfo(instrument);
                     analog.WriteInstExpectedRunTime(1.0);
-                    analog.WriteStatusLogHeader(new[] { io.CreateHeaderItem("Lamp On", GenericDataTypes.ONOFF) });
-                    analog.WriteInstComments("analog channels", "example");
+                    try
+                    {
+                        analog.WriteStatusLogHeader(new[] { io.CreateHeaderItem("Lamp On", GenericDataTypes.ONOFF) });
+                        analog.WriteInstComments("analog channels", "example");
+                    }
+                    catch (NotSupportedException e)
+                    {
+                        // The Foundation backend takes no status log header or comments here.
+                        Console.WriteLine("Analog: " + e.Message);
+                    }
                     for (int i = 0; i < 3; i++)
                     {
                         IwAnalogScanIndex index = io.CreateAnalogScanIndex();
@@ -171,6 +179,8 @@ namespace Brimerel.Prometheus.IoWrapper.Example
                     {
                         break;
                     }
+                    if (row == null)
+                        break;
                     var texts = new List<string>();
                     for (int t = 0; t < 5; t++)
                         texts.Add(row.GetUserText(t));
