@@ -562,7 +562,7 @@ namespace Brimerel.Prometheus.IoWrapper
       case Lookup.ByFile:
       default:
         {
-          string path = Path.GetFullPath( Path.Combine( m_basePath, filename + ".DLL" ) );
+          string path = Path.GetFullPath( Path.Combine( m_basePath, filename + ".dll" ) );
           Assembly direct = null;
           if( m_loadByFileImport )
             direct = TryLoadByImport( m_basePath, path );

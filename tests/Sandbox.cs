@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Win32;
 using Xunit;
 
@@ -109,6 +112,71 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
             {
                 AppDomain.Unload(domain);
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registryPath);
+            }
+        }
+
+        /// <summary>
+        /// Runs body like Run, but in a child `mono` process started from App (SandboxHost.exe, so
+        /// that there is an entry assembly), with its temp folder in Root/tmp and the environment
+        /// variables given as name, value pairs: for what an AppDomain can't give, such as a GAC
+        /// root (Mono reads MONO_GAC_PREFIX at start-up) or a modal box.
+        /// </summary>
+        public object RunProcess(Func<object> body, params string[] environment)
+        {
+            File.Copy(Path.Combine(TestBin, "SandboxHost.exe"), Path.Combine(App, "SandboxHost.exe"), true);
+            Directory.CreateDirectory(Path.Combine(Root, "tmp"));
+            var data = new Dictionary<string, object>(m_data);
+            data["sandbox.registry"] = m_registry.ToArray();
+            data["sandbox.body"] = new[] { body.Method.DeclaringType.AssemblyQualifiedName, body.Method.Name };
+            using (Stream input = File.Create(Path.Combine(Root, "sandbox.in")))
+            {
+                new BinaryFormatter().Serialize(input, data);
+            }
+            var start = new ProcessStartInfo("mono", "SandboxHost.exe \"" + Root + "\"") { WorkingDirectory = App, UseShellExecute = false, RedirectStandardError = true };
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
+            start.EnvironmentVariables["TMPDIR"] = Path.Combine(Root, "tmp");
+            for (int i = 0; i + 1 < environment.Length; i += 2)
+            {
+                start.EnvironmentVariables[environment[i]] = environment[i + 1];
+            }
+            using (Process child = Process.Start(start))
+            {
+                string error = child.StandardError.ReadToEnd();
+                child.WaitForExit();
+                if (child.ExitCode != 0)
+                {
+                    throw new InvalidOperationException("sandbox process exited with " + child.ExitCode + ": " + error);
+                }
+            }
+            using (Stream output = File.OpenRead(Path.Combine(Root, "sandbox.out")))
+            {
+                return new BinaryFormatter().Deserialize(output);
+            }
+        }
+
+        /// <summary>
+        /// The child process's side of RunProcess, called by SandboxHost.exe.
+        /// </summary>
+        private static void Child(string root)
+        {
+            Dictionary<string, object> data;
+            using (Stream input = File.OpenRead(Path.Combine(root, "sandbox.in")))
+            {
+                data = (Dictionary<string, object>)new BinaryFormatter().Deserialize(input);
+            }
+            foreach (var pair in data)
+            {
+                AppDomain.CurrentDomain.SetData(pair.Key, pair.Value);
+            }
+            AppDomain.CurrentDomain.SetData("root", root);
+            string[] body = (string[])data["sandbox.body"];
+            MethodInfo method = Type.GetType(body[0], true).GetMethod(body[1], BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            object target = method.IsStatic ? null : Activator.CreateInstance(method.DeclaringType, true);
+            AppDomain.CurrentDomain.SetData("sandbox.body", Delegate.CreateDelegate(typeof(Func<object>), target, method));
+            Invoke();
+            using (Stream output = File.Create(Path.Combine(root, "sandbox.out")))
+            {
+                new BinaryFormatter().Serialize(output, AppDomain.CurrentDomain.GetData("sandbox.result"));
             }
         }
 
