@@ -141,11 +141,16 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
             }
             using (Process child = Process.Start(start))
             {
-                string error = child.StandardError.ReadToEnd();
-                child.WaitForExit();
+                // A box left open (no backend found) would block the child for good.
+                var error = child.StandardError.ReadToEndAsync();
+                if (!child.WaitForExit(120000))
+                {
+                    child.Kill();
+                    throw new TimeoutException("sandbox process still running after 2 minutes");
+                }
                 if (child.ExitCode != 0)
                 {
-                    throw new InvalidOperationException("sandbox process exited with " + child.ExitCode + ": " + error);
+                    throw new InvalidOperationException("sandbox process exited with " + child.ExitCode + ": " + error.Result);
                 }
             }
             using (Stream output = File.OpenRead(Path.Combine(Root, "sandbox.out")))
