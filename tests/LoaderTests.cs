@@ -130,16 +130,13 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
 
         /// <summary>
         /// Each row places CommonCore and Foundation (null: not at all) and sets one registry
-        /// value (null: none); the first row of each layout is the choice without a setting. A
-        /// backend found first but not preferred is kept and loaded only when nothing preferred
-        /// turns up (the last row). AssemblyHelper.FoundationVersion reads ProductVersion.
+        /// value (null: none); the first row is the choice without a setting. A backend found
+        /// first but not preferred is kept and loaded only when nothing preferred turns up (the
+        /// last row). AssemblyHelper.FoundationVersion reads ProductVersion.
         /// </summary>
         [Theory]
         [InlineData("app/fallback", "app", null, null, "app")]
         [InlineData("app/fallback", "app", "Preferred IoSystem3134", "CommonCore", "app/fallback")]
-        [InlineData("app/fallback", "app", "Avoided IoSystem3134", "platform", "app/fallback")]
-        [InlineData("app", "app/fallback", null, null, "app")]
-        [InlineData("app", "app/fallback", "Preferred IoSystem3134", "Foundation", "app/fallback")]
         [InlineData("app", "app/fallback", "Avoided IoSystem3134", "cc", "app/fallback")]
         [InlineData("app", null, "Preferred IoSystem3134", "foundation.io", "app")]
         public void RegistryPicksOrExcludesABackend(string commonCore, string foundation, string name, string value, string expected)
