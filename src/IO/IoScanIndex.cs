@@ -45,14 +45,18 @@ namespace Brimerel.Prometheus.IoWrapper.IO
             Dispose(false);
         }
         /// <summary>
-        /// Only drops the reference. The library's Dispose method is resolved in LoadType but is
-        /// never invoked here, on either the explicit or the finalizer path.
+        /// Drops the reference; an explicit Dispose also invokes the library's Dispose method, the
+        /// finalizer path does not.
         /// </summary>
         protected void Dispose(bool disposeEvenManagedStuff)
         {
             if (DebugMsg.Collecting)
             {
                 DebugMsg.Msg("IoScanIndex.Dispose");
+            }
+            if (m_internScanIndex != null && disposeEvenManagedStuff)
+            {
+                m_methodDispose.Invoke(m_internScanIndex, null);
             }
             // After dispose, any property access invokes on a null target. The reflection call
             // then throws TargetException for these instance members.
@@ -374,9 +378,9 @@ namespace Brimerel.Prometheus.IoWrapper.IO
                     ScanTypeIndex = value << 16;
                     return;
                 }
-                // Keeps only the low 15 bits of the event, so bit 15 of the old event is dropped.
+                // Keeps the low 16 bits of the event, as ScanEventNumber reads them back.
                 // Example: sti 0x00030005 with value 2 gives 0x00020005.
-                ScanTypeIndex = (sti & 0x7FFF) | (value << 16);
+                ScanTypeIndex = (sti & 0xFFFF) | (value << 16);
             }
         }
 

@@ -123,10 +123,9 @@ namespace Brimerel.Prometheus.IoWrapper.IO
 		{
 			if (DebugMsg.Collecting)
 				DebugMsg.Msg("IoVIRawfile.Dispose");
-			// The field is cleared before any external call, so repeated Dispose calls, or a Close
-			// that throws, never reach the external object twice.
+			// The field is cleared after the external calls below, so a repeated Dispose call finds
+			// it null and never reaches the external object twice.
 			object wrapped = m_viRawfileObject;
-			m_viRawfileObject = null;
 			// Both calls below run only for an explicit Dispose(true) on a live object; the
 			// finalizer path only drops the reference.
 			if (wrapped != null && m_methodDispose != null && disposeEvenManagedStuff)
@@ -139,8 +138,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
 					Close();
 				}
 				catch {}
-				// Close has already run against m_viRawfileObject, which is now null, so it does
-				// nothing; the external object gets only this Dispose call.
+				// Close has run against m_viRawfileObject, which is still set, so the external
+				// object is closed before this Dispose call.
 				try
 				{
 					// Exceptions from the external Dispose are swallowed so disposal never throws
@@ -149,6 +148,7 @@ namespace Brimerel.Prometheus.IoWrapper.IO
 				}
 				catch {}
 			}
+			m_viRawfileObject = null;
 		}
 
 		/// <summary>
@@ -269,8 +269,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
 		/// <exception cref="Exception">In case of any problem when doing marshalling from and to unmanaged code.</exception>
 		private void Close()
 		{
-			// Close is also reached from Dispose after the wrapped field is cleared, in which case
-			// the null check below skips the external call.
+			// Dispose calls Close before it clears the wrapped field; after Dispose the null check
+			// below skips the external call.
 			if (DebugMsg.Collecting)
 				DebugMsg.Msg("IoVIRawfile.Close");
 			if (m_viRawfileObject != null)

@@ -28,6 +28,7 @@ namespace Brimerel.Prometheus.IoWrapper.IO
             IoVIRawfile ioVIRawfile = new IoVIRawfile();
             if (!ioVIRawfile.AttachToRawFile(filename, IoInstrumentType.MassSpecAnalog))
             {
+                ioVIRawfile.Dispose();
                 throw new InvalidOperationException("Cannot attach to rawfile " + filename);
             }
 

@@ -461,9 +461,12 @@ namespace BrimerelFisher.Foundation.IO
                 m_file = null;
         }
 
+        /// <summary>
+        /// Lets go of the file without closing it: a caller closes first.
+        /// </summary>
         public void Dispose()
         {
-            Close();
+            m_file = null;
         }
     }
 }
