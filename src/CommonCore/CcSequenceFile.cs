@@ -213,7 +213,8 @@ namespace Brimerel.Prometheus.IoWrapper.CommonCore
         /// <returns>Instance of this class</returns>
         public static CcSequenceFile OpenFile(string filename)
         {
-            if (m_methodOpenSequence == null) LoadType();
+            // UserLabel is bound last, so a load that failed part way is run again.
+            if (m_userLabel == null) LoadType();
 
             object nativeSequenceFile = m_methodOpenSequence.Invoke(null, new object[] { filename });
             if (DebugMsg.Collecting)
