@@ -208,6 +208,8 @@ namespace Brimerel.Prometheus.IoWrapper
 
         private IAssemblyEnum m_enum;
 
+        private string m_name;
+
         public Gac() : this(null)
         {
         }
@@ -217,6 +219,7 @@ namespace Brimerel.Prometheus.IoWrapper
             // A null or blank name leaves m_search null, so the enumeration covers every assembly
             // in the cache.
             name = (name == null) ? "" : name.Trim();
+            m_name = name;
             if ("" != name)
             {
                 // Flag 1 is passed only when the name contains a comma, so the text is parsed as a
@@ -230,9 +233,9 @@ namespace Brimerel.Prometheus.IoWrapper
             int hr2 = CreateAssemblyEnum(out m_enum, IntPtr.Zero, m_search, AsmCacheFlags.Gac, IntPtr.Zero);
             if (hr2 != 0)
             {
-                // Drops the search name before throwing, because the object is not returned to the
-                // caller on this path.
-                Marshal.ReleaseComObject(m_search);
+                // Drops the search name, if any, before throwing, because the object is not
+                // returned to the caller on this path.
+                Dispose();
                 Marshal.ThrowExceptionForHR(hr2);
             }
         }
@@ -324,9 +327,9 @@ namespace Brimerel.Prometheus.IoWrapper
         
         public IEnumerator<IEntry> GetEnumerator()
         {
-            // Returns this same object, so every foreach shares one cursor and the next loop
-            // continues from where the last one stopped.
-            return this;
+            // Returns a new enumeration over the same name, so the foreach that disposes it leaves
+            // this object usable and every loop starts from the first entry.
+            return new Gac(m_name);
         }
 
 
@@ -334,7 +337,7 @@ namespace Brimerel.Prometheus.IoWrapper
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return this;
+            return GetEnumerator();
         }
         #endregion
 

@@ -375,9 +375,11 @@ namespace Brimerel.Prometheus.IoWrapper
       {
         // do a permission-less and thus always lockable mutex
         byte[] securityBytes;
-        using( AquireFileMutex( MakeFolderNameFrom( filename ), out securityBytes ) )
+        using( var mutex = AquireFileMutex( MakeFolderNameFrom( filename ), out securityBytes ) )
         {
           result = TryLoadByImportNoCopy( filename );
+          if( mutex != null )
+            mutex.ReleaseMutex();
         }
         if( result != null || originalBasePath == null )
           return result;
@@ -420,50 +422,57 @@ namespace Brimerel.Prometheus.IoWrapper
           }
         }
 
-        // The copy is created with no sharing, so a sharing violation means another process holds
-        // the temporary copy; loading that existing copy is tried instead of the original.
-        var handle = CreateFileW( temporaryFilename, GENERIC_READ | GENERIC_WRITE, FILE_SHARE_NONE, IntPtr.Zero, CREATE_ALWAYS, FILE_FLAGS_NONE, IntPtr.Zero );
-        if( handle == new IntPtr( -1 ) )
-        {
-          if( Marshal.GetLastWin32Error() == ERROR_SHARING_VIOLATION )
-            return TryLoadByImportNoCopy( temporaryFilename );
-          return TryLoadByImportNoCopy( filename );
-        }
-        byte[] content = null;
+        // The mutex is released on every way out, so other processes waiting for it go on.
         try
         {
-          // On read failure the empty temporary file created above is closed and deleted, and both
-          // names are cached as failed.
-          content = File.ReadAllBytes( filename );
-        }
-        catch
-        {
-          m_loadedByFileImport[ filename ] = null;
-          CloseHandle( handle );
+          // The copy is created with no sharing, so a sharing violation means another process holds
+          // the temporary copy; loading that existing copy is tried instead of the original.
+          var handle = CreateFileW( temporaryFilename, GENERIC_READ | GENERIC_WRITE, FILE_SHARE_NONE, IntPtr.Zero, CREATE_ALWAYS, FILE_FLAGS_NONE, IntPtr.Zero );
+          if( handle == new IntPtr( -1 ) )
+          {
+            if( Marshal.GetLastWin32Error() == ERROR_SHARING_VIOLATION )
+              return TryLoadByImportNoCopy( temporaryFilename );
+            return TryLoadByImportNoCopy( filename );
+          }
+          byte[] content = null;
           try
           {
-            File.Delete( temporaryFilename );
+            // On read failure the empty temporary file created above is closed and deleted, and both
+            // names are cached as failed.
+            content = File.ReadAllBytes( filename );
           }
           catch
-          { }
-          m_loadedByFileImport[ temporaryFilename ] = null;
-          return null;
+          {
+            m_loadedByFileImport[ filename ] = null;
+            CloseHandle( handle );
+            try
+            {
+              File.Delete( temporaryFilename );
+            }
+            catch
+            { }
+            m_loadedByFileImport[ temporaryFilename ] = null;
+            return null;
+          }
+          try
+          {
+            // The stream takes ownership of the handle, so closing it also closes the native handle.
+            using( var io = new FileStream( new SafeFileHandle( handle, true ), FileAccess.Write ) )
+              io.Write( content, 0, content.Length );
+            result = TryLoadByImportNoCopy( temporaryFilename );
+            // Only a successful load is cached under the original name; a failure falls through to
+            // loading the original.
+            if( result != null )
+              m_loadedByFileImport[ filename ] = result;
+            return result;
+          }
+          catch
+          {
+          }
         }
-        try
+        finally
         {
-          // The stream takes ownership of the handle, so closing it also closes the native handle.
-          var io = new FileStream( new SafeFileHandle( handle, true ), FileAccess.Write );
-          io.Write( content, 0, content.Length );
-          io.Close();
-          result = TryLoadByImportNoCopy( temporaryFilename );
-          // Only a successful load is cached under the original name; a failure falls through to
-          // loading the original.
-          if( result != null )
-            m_loadedByFileImport[ filename ] = result;
-          return result;
-        }
-        catch
-        {
+          mutex.ReleaseMutex();
         }
       }
       return TryLoadByImportNoCopy( filename );
@@ -590,53 +599,60 @@ namespace Brimerel.Prometheus.IoWrapper
           AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
         }
       }
-      switch( m_system )
+      // The handler is detached in finally, so a load that throws leaves none behind.
+      try
       {
-      case WrapperSystem.CommonCore:
+        switch( m_system )
         {
-          // The names array must follow the order produced by probing: core, writer, reader for
-          // CommonCore, and the single IO assembly for Foundation.
-          var coreAssembly = Load( AssemblyHelper.NwDataName, names[ 0 ] );
-          if( !coreAssembly.GlobalAssemblyCache )
+        case WrapperSystem.CommonCore:
           {
-            try
+            // The names array must follow the order produced by probing: core, writer, reader for
+            // CommonCore, and the single IO assembly for Foundation.
+            var coreAssembly = Load( AssemblyHelper.NwDataName, names[ 0 ] );
+            if( !coreAssembly.GlobalAssemblyCache )
             {
-              // The core's folder becomes the fallback resolve path when no base path was given;
-              // GAC assemblies are skipped since their location is not a plain folder.
-              m_firstAssemblyFolder = Path.GetDirectoryName( coreAssembly.Location );
+              try
+              {
+                // The core's folder becomes the fallback resolve path when no base path was given;
+                // GAC assemblies are skipped since their location is not a plain folder.
+                m_firstAssemblyFolder = Path.GetDirectoryName( coreAssembly.Location );
+              }
+              catch
+              { }
             }
-            catch
-            { }
+            var writerAssembly = Load( GetStandardAssemblyName( m_system ), names[ 1 ] );
+            var readerAssembly = Load( AssemblyHelper.NwReaderName, names[ 2 ] );
+
+            CommonCore.LoadCheck.Execute( coreAssembly, writerAssembly, readerAssembly );
+
+            AssemblyHelper.NwDataAssembly = coreAssembly;
+            AssemblyHelper.NwWriterAssembly = writerAssembly;
+            AssemblyHelper.NwReaderAssembly = readerAssembly;
+
+            break;
           }
-          var writerAssembly = Load( GetStandardAssemblyName( m_system ), names[ 1 ] );
-          var readerAssembly = Load( AssemblyHelper.NwReaderName, names[ 2 ] );
+          // Foundations Version of code
+        case WrapperSystem.Foundation:
+          {
+            var ioAssembly = Load( GetStandardAssemblyName( m_system ), names[ 0 ] );
 
-          CommonCore.LoadCheck.Execute( coreAssembly, writerAssembly, readerAssembly );
+            IO.LoadCheck.Execute( ioAssembly );
 
-          AssemblyHelper.NwDataAssembly = coreAssembly;
-          AssemblyHelper.NwWriterAssembly = writerAssembly;
-          AssemblyHelper.NwReaderAssembly = readerAssembly;
+            AssemblyHelper.IoAssembly = ioAssembly;
 
-          break;
-        }
-        // Foundations Version of code
-      case WrapperSystem.Foundation:
-        {
-          var ioAssembly = Load( GetStandardAssemblyName( m_system ), names[ 0 ] );
-
-          IO.LoadCheck.Execute( ioAssembly );
-
-          AssemblyHelper.IoAssembly = ioAssembly;
-
-          break;
+            break;
+          }
         }
       }
-      if( m_lookup == Lookup.ByFile || m_lookup == Lookup.ByLoad )
+      finally
       {
-        if( WrapperBase.NotWritingRawfiles )
+        if( m_lookup == Lookup.ByFile || m_lookup == Lookup.ByLoad )
         {
-          m_permanentLoadedArmed = false;
-          AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
+          if( WrapperBase.NotWritingRawfiles )
+          {
+            m_permanentLoadedArmed = false;
+            AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
+          }
         }
       }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
@@ -56,10 +57,11 @@ namespace Brimerel.Prometheus.IoWrapper
         /// </summary>
         public static WrapperBase Singleton
         {
+            // Synchronized, so threads reading this at the same time on first use run the search
+            // one after the other and share the wrapper it loads.
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
-                // Not locked; two threads reading this at the same time on first use can both run
-                // the search.
                 if (m_singleton == null)
                 {
                     m_singleton = LoadSingleton();

@@ -56,7 +56,8 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
         /// <summary>
         /// The CommonCore load by file goes through TryLoadByImport: the kernel32 stand-in's
         /// CreateFileW creates the temporary copy (empty: Mono's FileStream refuses a descriptor it
-        /// didn't open), and the original is loaded.
+        /// didn't open), and the original is loaded. The named mutex of each copy is released
+        /// after it: another thread can take it while the loading thread lives on.
         /// </summary>
         [Theory]
         [InlineData("app/fallback")]
@@ -70,7 +71,7 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
                 box.SetRegistry(Sandbox.SettingsKey, "Global Path", Path.Combine(box.Root, "global"));
                 var r = (string[])box.RunProcess(() => ReadListingTemp());
                 Assert.Equal(new[] { "CcWrapper", Described(placed, Writer) }, r.Take(2).ToArray());
-                Assert.Equal(new[] { "BrimerelFisher.CommonCore.Data.dll 0", "BrimerelFisher.CommonCore.RawFileReader.dll 0", Writer + ".dll 0" }, r.Skip(2).ToArray());
+                Assert.Equal(new[] { "BrimerelFisher.CommonCore.Data.dll 0 True", "BrimerelFisher.CommonCore.RawFileReader.dll 0 True", Writer + ".dll 0 True" }, r.Skip(2).ToArray());
             }
         }
 
@@ -79,7 +80,24 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
             string[] read = Read();
             string tmp = Path.Combine(Sandbox.Get<string>("root"), "tmp");
             return read.Concat(Directory.GetFiles(tmp, "*", SearchOption.AllDirectories).OrderBy(f => f)
-                .Select(f => Path.GetFileName(f) + " " + new FileInfo(f).Length)).ToArray();
+                .Select(f => Path.GetFileName(f) + " " + new FileInfo(f).Length + " " + MutexIsFree(f))).ToArray();
+        }
+
+        private static bool MutexIsFree(string copy)
+        {
+            MethodInfo name = typeof(WrapperBase).Assembly.GetType("Brimerel.Prometheus.IoWrapper.ProbingLoader")
+                .GetMethod("MakeFolderNameFrom", BindingFlags.NonPublic | BindingFlags.Static);
+            bool free = false;
+            var other = new System.Threading.Thread(() =>
+            {
+                using (var mutex = new System.Threading.Mutex(false, @"Local\" + name.Invoke(null, new object[] { copy })))
+                {
+                    free = mutex.WaitOne(0);
+                }
+            });
+            other.Start();
+            other.Join();
+            return free;
         }
 
         /// <summary>
@@ -107,7 +125,7 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
                 string token = string.Concat(AssemblyName.GetAssemblyName(dll).GetPublicKeyToken().Select(b => b.ToString("x2")));
                 Assert.Equal(new[]
                 {
-                    Io + "|" + Io + ", Version=1.0.0.0, Culture=neutral, PublicKeyToken=" + token + "|0001000000000000",
+                    Io + "|" + Io + ", Version=1.0.0.0, Culture=neutral, PublicKeyToken=" + token + "|0001000000000000", "1",
                     "IoWrapper", Described(Path.Combine(prefix, "lib", "mono", "gac", Io, "1.0.0.0__" + token), Io)
                 }, r);
             }
@@ -123,6 +141,8 @@ namespace Brimerel.Prometheus.IoWrapper.Tests
                     result.Add(entry.Name + "|" + entry.DisplayName + "|" + entry.Version.ToString("X16"));
                     entry.Dispose();
                 }
+                // A second loop over the same Gac lists the entry again.
+                result.Add(gac.Count().ToString());
             }
             result.AddRange(Read());
             return result.ToArray();
