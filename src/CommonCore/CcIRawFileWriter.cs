@@ -48,8 +48,8 @@ namespace Brimerel.Prometheus.IoWrapper.CommonCore
             Type_ISampleInformation = AssemblyHelper.GetAssemblyType(data, AssemblyHelper.NwDataName + ".Interfaces.ISampleInformation");
 
             m_iRawFileWriterType = CcRawFileWriterFactory.Type_IRawFileWriter;
-            var iRawFileWriterMethods = m_iRawFileWriterType.GetMethods();
-            var iRawFileWriterProperties = m_iRawFileWriterType.GetProperties();
+            m_iRawFileWriterType.GetMethods();
+            m_iRawFileWriterType.GetProperties();
 
             // Dispose is resolved on IDisposable rather than on the writer interface, which only
             // works because the check below requires the writer type to implement IDisposable.

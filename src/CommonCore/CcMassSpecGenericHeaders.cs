@@ -28,8 +28,8 @@ namespace Brimerel.Prometheus.IoWrapper.CommonCore
             CcIMassSpecDeviceWriter.LoadType(data, writer, reader);
 
             m_massSpecGenericHeadersType = AssemblyHelper.GetAssemblyType(data, AssemblyHelper.NwDataName + ".Business.MassSpecGenericHeaders");
-            var massSpecGenericHeadersMethods = m_massSpecGenericHeadersType.GetMethods();
-            var massSpecGenericHeadersProperties = m_massSpecGenericHeadersType.GetProperties();
+            m_massSpecGenericHeadersType.GetMethods();
+            m_massSpecGenericHeadersType.GetProperties();
 
             m_ctor = m_massSpecGenericHeadersType.GetConstructor(new Type[0]);
             // All three properties are matched by an array of the loaded header item type, not by

@@ -29,8 +29,8 @@ namespace Brimerel.Prometheus.IoWrapper.CommonCore
             CcIMassSpecDeviceWriter.LoadType(data, writer, reader);
 
             m_massSpecRunHeaderInfoType = AssemblyHelper.GetAssemblyType(data, AssemblyHelper.NwDataName + ".Business.MassSpecRunHeaderInfo");
-            var massSpecRunHeaderInfoMethods = m_massSpecRunHeaderInfoType.GetMethods();
-            var massSpecRunHeaderInfoProperties = m_massSpecRunHeaderInfoType.GetProperties();
+            m_massSpecRunHeaderInfoType.GetMethods();
+            m_massSpecRunHeaderInfoType.GetProperties();
 
             m_ctor = m_massSpecRunHeaderInfoType.GetConstructor(new Type[0]);
             m_comment1 = m_massSpecRunHeaderInfoType.GetProperty("Comment1", typeof(string));

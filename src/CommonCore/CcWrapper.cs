@@ -219,8 +219,7 @@ namespace Brimerel.Prometheus.IoWrapper.CommonCore
 
                 // Only a CcScanEventBuilder can be passed; any other IwScanEventBuilder throws
                 // InvalidCastException here, after which the settings are still restored.
-                var se = new CcScanEvent((CcScanEventBuilder)scanEvent);
-                return se.ToString();
+                return new CcScanEvent((CcScanEventBuilder)scanEvent).ToString();
             }
             finally
             {

@@ -37,8 +37,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
         {
             m_instIdType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".InstID");
             Type t_absorbanceUnitType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".AbsorbanceUnit");
-            MethodInfo[] methods = m_instIdType.GetMethods();
-            PropertyInfo[] properties = m_instIdType.GetProperties();
+            m_instIdType.GetMethods();
+            m_instIdType.GetProperties();
             m_methodDispose = m_instIdType.GetMethod("Dispose");
             // The argument order is label first, then index. This matches the invoke in the
             // ChannelLabels setter.

@@ -26,8 +26,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
         {
             m_msScanEventType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".MsScanEvents");
             Type eventType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".ScanEvent");
-            MethodInfo[] methods = m_msScanEventType.GetMethods();
-            PropertyInfo[] properties = m_msScanEventType.GetProperties();
+            m_msScanEventType.GetMethods();
+            m_msScanEventType.GetProperties();
             m_segments = m_msScanEventType.GetProperty("Segments", typeof(int));
             m_methodInsert = m_msScanEventType.GetMethod("Insert", new Type[] { eventType, typeof(int), typeof(bool) });
 

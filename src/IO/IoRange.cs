@@ -22,7 +22,7 @@ namespace Brimerel.Prometheus.IoWrapper.IO
             {
                 throw new ReflectionTypeLoadException(new Type[] { }, new Exception[] { }, "Error loading all properties of Range from " + asm.GetName());
             }
-            MethodInfo[] methods = m_rangeType.GetMethods();
+            m_rangeType.GetMethods();
         }
         internal static void LoadType()
         {

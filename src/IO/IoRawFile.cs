@@ -47,8 +47,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
             Type openFlagType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".OpenFlag");
             Type sequenceRowType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".SequenceRow");
 
-            MethodInfo[] ms = m_rawFileType.GetMethods();
-            PropertyInfo[] ps = m_rawFileType.GetProperties();
+            m_rawFileType.GetMethods();
+            m_rawFileType.GetProperties();
             m_creatorId = m_rawFileType.GetProperty("CreatorId", typeof(string));
             m_creatorLogon = m_rawFileType.GetProperty("CreatorLogon", typeof(string));
 

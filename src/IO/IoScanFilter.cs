@@ -28,7 +28,7 @@ namespace Brimerel.Prometheus.IoWrapper.IO
         {
             m_scanFilterType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".ScanFilter");
             Type scanEventType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".ScanEvent");
-            MethodInfo[] ms = m_scanFilterType.GetMethods();
+            m_scanFilterType.GetMethods();
             m_methodToString = m_scanFilterType.GetMethod("ToString", new Type[] { });
             m_methodScanEventToFilter = m_scanFilterType.GetMethod("ScanEventToFilter", new Type[] { scanEventType });
 

@@ -400,8 +400,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
         internal static void LoadType(Assembly asm)
         {
             m_scanIndexType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".ScanIndex");
-            MethodInfo[] ms = m_scanIndexType.GetMethods();
-            PropertyInfo[] ps = m_scanIndexType.GetProperties();
+            m_scanIndexType.GetMethods();
+            m_scanIndexType.GetProperties();
             // The constructor handle is only checked for existence. Instances are created through
             // AssemblyHelper.
             m_ctor = m_scanIndexType.GetConstructor(new Type[] { });

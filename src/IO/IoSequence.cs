@@ -165,8 +165,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
         {
             m_sequenceType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".Sequence");
             Type openFlagType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".OpenFlag");
-            MethodInfo[] ms = m_sequenceType.GetMethods();
-            PropertyInfo[] ps = m_sequenceType.GetProperties();
+            m_sequenceType.GetMethods();
+            m_sequenceType.GetProperties();
             m_methodDispose = m_sequenceType.GetMethod("Dispose", new Type[] { });
             // Open must take the library's own OpenFlag type, so that type is resolved first.
             m_methodOpen = m_sequenceType.GetMethod("Open", new Type[] { typeof(string), openFlagType });

@@ -285,8 +285,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
         {
             m_sequenceRowType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".SequenceRow");
             Type sampleTypeType = AssemblyHelper.GetAssemblyType(asm, AssemblyHelper.IoName + ".SampleType");
-            MethodInfo[] ms = m_sequenceRowType.GetMethods();
-            PropertyInfo[] ps = m_sequenceRowType.GetProperties();
+            m_sequenceRowType.GetMethods();
+            m_sequenceRowType.GetProperties();
             m_ctor = m_sequenceRowType.GetConstructor(new Type[] { });
             m_barcode = m_sequenceRowType.GetProperty("Barcode", typeof(string));
             m_comment = m_sequenceRowType.GetProperty("Comment", typeof(string));
