@@ -152,8 +152,8 @@ namespace Brimerel.Prometheus.IoWrapper.IO
         public override string GetFilterString(ref IwScanEventBuilder scanEvent)
         {
             IoScanFilter scanFilter = new IoScanFilter();
-            // The cast fails when the scan event didn't come from this backend.
-            if (!scanFilter.ScanEventToFilter((IoScanEvent)scanEvent))
+            // ScanEventToFilter's cast fails when the scan event didn't come from this backend.
+            if (!scanFilter.ScanEventToFilter(scanEvent))
             {
                 throw new Exception("Cannot convert a scan event to a filter string.");
             }
