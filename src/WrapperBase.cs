@@ -150,13 +150,13 @@ namespace Brimerel.Prometheus.IoWrapper
             {
                 // The path is picked by AssemblyHelper.Is64Bit; each read below has its own try,
                 // so one bad value does not reset the others.
-                using (RegistryKey cname = Registry.LocalMachine.OpenSubKey(AssemblyHelper.Is64Bit ? @"SOFTWARE\Wow6432Node\Brimerel Exactive" : @"SOFTWARE\Brimerel Exactive"))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(AssemblyHelper.Is64Bit ? @"SOFTWARE\Wow6432Node\Brimerel Exactive" : @"SOFTWARE\Brimerel Exactive"))
                 {
-                    if (cname != null)
+                    if (key != null)
                     {
                         try
                         {
-                            globalPath = (string)cname.GetValue("Global Path", null);
+                            globalPath = (string)key.GetValue("Global Path", null);
                         }
                         catch
                         {
@@ -164,7 +164,7 @@ namespace Brimerel.Prometheus.IoWrapper
 
                         try
                         {
-                            Interpret((string)cname.GetValue("Preferred IoSystem3134", null), out preferred);
+                            Interpret((string)key.GetValue("Preferred IoSystem3134", null), out preferred);
                         }
                         catch
                         {
@@ -172,7 +172,7 @@ namespace Brimerel.Prometheus.IoWrapper
 
                         try
                         {
-                            Interpret((string)cname.GetValue("Avoided IoSystem3134", null), out avoid);
+                            Interpret((string)key.GetValue("Avoided IoSystem3134", null), out avoid);
                         }
                         catch
                         {
@@ -195,27 +195,27 @@ namespace Brimerel.Prometheus.IoWrapper
         private static List<string> GetAllSearchPaths(string globalPath)
         {
             // A null PATH variable would throw here, and nothing in this method catches that.
-            List<string> cname = new List<string>(new List<string>(Environment.GetEnvironmentVariable("PATH").Split(';')));
+            List<string> searchPaths = new List<string>(Environment.GetEnvironmentVariable("PATH").Split(';'));
             // The executable's own folder is searched first; the folders added after PATH are
             // tried last, in the order they are added.
-            cname.Insert(0, Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName));
-            cname.Add(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Brimerel"), "Foundation"));
+            searchPaths.Insert(0, Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName));
+            searchPaths.Add(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Brimerel"), "Foundation"));
             string path = Path.GetDirectoryName(typeof(AssemblyHelper).Assembly.Location);
-            cname.Add(path);
-            cname.Add(Path.Combine(path, "fallback"));
-            cname.Add(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "fallback"));
+            searchPaths.Add(path);
+            searchPaths.Add(Path.Combine(path, "fallback"));
+            searchPaths.Add(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "fallback"));
 
             if (!string.IsNullOrEmpty(globalPath))
             {
-                cname.Add(Path.Combine(globalPath, "bin"));
-                cname.Add(Path.Combine(Path.Combine(globalPath, "bin"), "Fallback"));
+                searchPaths.Add(Path.Combine(globalPath, "bin"));
+                searchPaths.Add(Path.Combine(Path.Combine(globalPath, "bin"), "Fallback"));
             }
 
             // Duplicates are dropped ignoring case, keeping the first position; folders that don't
             // exist or can't be checked are left out.
             HashSet<string> knownDirectories = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
             List<string> result = new List<string>();
-            foreach (string directory in cname)
+            foreach (string directory in searchPaths)
             {
                 if (!knownDirectories.Contains(directory))
                 {
@@ -248,7 +248,7 @@ namespace Brimerel.Prometheus.IoWrapper
                 {
                     // Once a fallback is held, non-preferred systems are not probed again in later
                     // passes.
-                    if (lastResort != null && (Int32)(preferred) != 0 && (preferred & current) == 0)
+                    if (lastResort != null && preferred != WrapperSystem.None && (preferred & current) == 0)
                     {
                         continue;
                     }
@@ -257,7 +257,7 @@ namespace Brimerel.Prometheus.IoWrapper
 
                     // When preferred is None, any system found is loaded at once and lastResort
                     // stays null.
-                    if ((names != null) && (lastResort == null) && (Int32)(preferred) != 0 && (preferred & current) == 0)
+                    if ((names != null) && (lastResort == null) && preferred != WrapperSystem.None && (preferred & current) == 0)
                     {
                         lastResort = new LoaderCandidate
                         {
