@@ -346,10 +346,10 @@ namespace Brimerel.Prometheus.IoWrapper
       if( m_temporaryFolder == null )
         return TryLoadByImportNoCopy( filename );
 
-      string loadIt = null;
+      string directory = null;
       try
       {
-        loadIt = Path.GetDirectoryName( filename );
+        directory = Path.GetDirectoryName( filename );
       }
       catch
       {
@@ -360,11 +360,11 @@ namespace Brimerel.Prometheus.IoWrapper
       // A file already inside the temporary folder is loaded in place under the mutex; if that
       // fails, the same file name is retried from the original base path and the outcome is cached
       // under the temporary name too.
-      if( string.Equals( loadIt, m_temporaryFolder, StringComparison.InvariantCultureIgnoreCase ) )
+      if( string.Equals( directory, m_temporaryFolder, StringComparison.InvariantCultureIgnoreCase ) )
       {
         nonBaseCopy = true;
       }
-      else if( originalBasePath == null || string.Equals( loadIt, originalBasePath, StringComparison.InvariantCultureIgnoreCase ) )
+      else if( originalBasePath == null || string.Equals( directory, originalBasePath, StringComparison.InvariantCultureIgnoreCase ) )
       {
         baseCopy = true;
       }
@@ -683,7 +683,7 @@ namespace Brimerel.Prometheus.IoWrapper
         var current = Assembly.GetExecutingAssembly();
         var type = typeof( ProbingLoader );
         var executing = current.FullName;
-        var fileName = type.FullName;
+        var typeName = type.FullName;
 
         AppDomain newDomain = null;
         try
@@ -713,7 +713,7 @@ namespace Brimerel.Prometheus.IoWrapper
           // domain is unwrapped.
           AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolveStatic;
 
-          var loader = ( ProbingLoader )newDomain.CreateInstanceAndUnwrap( executing, fileName );
+          var loader = ( ProbingLoader )newDomain.CreateInstanceAndUnwrap( executing, typeName );
           loader.Set( system, lookup, basePath );
           return loader.TestForUseability();
         }

@@ -1224,10 +1224,10 @@ namespace Brimerel.Prometheus.IoWrapper.IO {
 			return result;
 		}
 
-		private bool SetIsolationWidthOffset(int index, double isolationWidth) {
-			bool result = (bool)m_methodSetIsolationWidthOffset.Invoke(m_scanEvent, new object[] { index, isolationWidth });
+		private bool SetIsolationWidthOffset(int index, double isolationWidthOffset) {
+			bool result = (bool)m_methodSetIsolationWidthOffset.Invoke(m_scanEvent, new object[] { index, isolationWidthOffset });
 			if (DebugMsg.Collecting) {
-				DebugMsg.Msg(String.Format("IoScanEvent.SetIsolationWidthOffset({0}, {1}) -> {2}", index, isolationWidth, result));
+				DebugMsg.Msg(String.Format("IoScanEvent.SetIsolationWidthOffset({0}, {1}) -> {2}", index, isolationWidthOffset, result));
 			}
 			return result;
 		}
