@@ -116,15 +116,15 @@ namespace Brimerel.Prometheus.IoWrapper.IO
         /// </summary>
         public void AddSegment(IEnumerable<IwScanEventBuilder> scanEvents)
         {
-            int t_step = Segments;
-            Segments = (t_step + 1);
+            int t_segment = Segments;
+            Segments = (t_segment + 1);
             int t_event = 0;
             // Every item is cast to IoScanEvent. An item of another IwScanEventBuilder type throws
             // InvalidCastException.
             foreach (IoScanEvent se in scanEvents)
             {
                 //         segment  << 16     | event
-                int t_eventNum = (t_step << 16) | t_event;
+                int t_eventNum = (t_segment << 16) | t_event;
                 Insert(se, t_eventNum, true);
                 t_event++;
             }

@@ -95,12 +95,12 @@ namespace Brimerel.Prometheus.IoWrapper.IO
             // The direct cast throws InvalidCastException for any IwScanEventBuilder that is not
             // an IoScanEvent, because only that class exposes the underlying library object.
             IoScanEvent ioScanEvent = (IoScanEvent)scanEvent;
-            bool filter = (bool)m_methodScanEventToFilter.Invoke(m_scanFilter, new object[] {ioScanEvent.GetObject()});
+            bool result = (bool)m_methodScanEventToFilter.Invoke(m_scanFilter, new object[] {ioScanEvent.GetObject()});
             if (DebugMsg.Collecting)
             {
-                DebugMsg.Msg(String.Format("ScanFilter.ScanEventToFilter(scanEvent) -> {0}", filter));
+                DebugMsg.Msg(String.Format("ScanFilter.ScanEventToFilter(scanEvent) -> {0}", result));
             }
-            return filter;
+            return result;
         }
     }
 }
